@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace EncryptionTool
+{
+    public partial class App : Application
+    {
+    }
+}

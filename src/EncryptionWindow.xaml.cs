@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.IO;
+using Microsoft.Win32;
+
+namespace EncryptionTool
+{
+    /// <summary>
+    /// Interaction logic for EncryptionWindow.xaml
+    /// </summary>
+    public partial class EncryptionWindow : Window
+    {
+        bool wasEncDec = false;
+
+        public EncryptionWindow()
+        {
+            InitializeComponent();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (MainWindow.hasTextBox)
+                textBox1.Text = MainWindow.tb.Text;
+
+            else
+                textBox1.Text = File.ReadAllText(MainWindow.filesInfo[MainWindow.lb.SelectedIndex].FullName);
+        }
+
+        private void encryptBtn_Click(object sender, RoutedEventArgs e) // These two codes are deliberatly set separately. Cause if you take MainWindow.Encrypt to a method it will inconvenience you while trying to show error message.
+        {
+            string str1 = this.textBox1.Text;
+            string str2 = this.passWordBox.Text;
+            string passWordBoxTxt = this.passWordBox.Text;
+            string selectedItem = (string)this.hashAlgorithmDBox.Text;
+            // int.Parse runs outside the try, so non-numeric iterations or key size text throws
+            // here instead of showing the message box.
+            int num = int.Parse(this.iterations.Text);
+            string text2 = this.initVectorBox.Text;
+            int num2 = int.Parse(this.keySizeDBox.Text);
+            try
+            {
+                this.textBox1.Text = MainWindow.Encrypt(str1, str2, passWordBoxTxt, selectedItem, num, text2, num2);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error: " + ex);
+            }
+            // This is set even when Encrypt threw, so closing still offers to save.
+            this.wasEncDec = true;
+        }
+
+        private void decryptBtn_Click(object sender, RoutedEventArgs e) // These two codes are deliberatly set separately. Cause if you take MainWindow.Encrypt to a method it will inconvenience you while trying to show error message.
+        {
+            string str1 = this.textBox1.Text;
+            string str2 = this.passWordBox.Text;
+            string passWordBoxTxt = this.passWordBox.Text;
+            string selectedItem = (string)this.hashAlgorithmDBox.Text;
+            int num = int.Parse(this.iterations.Text);
+            string text2 = this.initVectorBox.Text;
+            int num2 = int.Parse(this.keySizeDBox.Text);
+
+            try
+            {
+                this.textBox1.Text = MainWindow.Decrypt(str1, str2, passWordBoxTxt, selectedItem, num, text2, num2);
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("Error!\n\tSince you don't know what you are doing\n\tI'm gonna delete your entry!");
+                // The cleared text is what gets saved if the user accepts the save dialog on
+                // close.
+                this.textBox1.Text = "";
+
+            }
+            this.wasEncDec = true;
+        }
+
+        private void closeBtn_Click(object sender, RoutedEventArgs e)
+        {
+            // In file mode this also copies the text into MainWindow.tb.
+            MainWindow.tb.Text = textBox1.Text;
+            
+            this.Close();
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            if (MainWindow.hasTextBox)
+            {
+                MainWindow.tb.Text = textBox1.Text;
+                return;
+            }
+
+            if (wasEncDec)
+            {
+                // lb.SelectedIndex is read again here, so the list selection must still point at
+                // the file that was loaded.
+                FileAttributes att = File.GetAttributes(MainWindow.filesInfo[MainWindow.lb.SelectedIndex].FullName);
+
+                if ((att & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                {
+                    att &= ~FileAttributes.ReadOnly;
+                    File.SetAttributes(MainWindow.filesInfo[MainWindow.lb.SelectedIndex].FullName, att);
+                }
+
+                // file is not read-only now! You can save!
+
+                SaveFileDialog sfd = new SaveFileDialog();
+
+                sfd.FileName = MainWindow.filesInfo[MainWindow.lb.SelectedIndex].Name.ToString();
+                sfd.DefaultExt = ".txt";
+                sfd.Filter = "Text Documents|*.txt|All Files|*.*";
+
+                bool? result = sfd.ShowDialog();
+
+                // This is true only when the dialog returned true; cancelling gives false and
+                // closing it may give null, and neither saves.
+                if (result.GetValueOrDefault() && result.HasValue)
+                {
+                    File.WriteAllText(sfd.FileName, textBox1.Text);
+                    // This cast expects the selected item's content to be a StackPanel whose first
+                    // child is a Label; any other layout throws.
+                    Label g = (Label)((StackPanel)((ListBoxItem)MainWindow.lb.SelectedItem).Content).Children[0];
+                    g.Content = g.Content + " Saved!";
+                }
+
+                // att had ReadOnly cleared above, so this always runs and leaves the source file
+                // read-only afterwards, whether or not it was before.
+                if ((att & FileAttributes.ReadOnly) != FileAttributes.ReadOnly)
+                {
+                    File.SetAttributes(MainWindow.filesInfo[MainWindow.lb.SelectedIndex].FullName, File.GetAttributes(MainWindow.filesInfo[MainWindow.lb.SelectedIndex].FullName) | FileAttributes.ReadOnly);
+                }
+            }
+        }
+
+        private void Window_KeyDown_1(object sender, KeyEventArgs e)
+        {
+            // Closing this way still runs Window_Closed, so the text is passed back or the save is
+            // offered.
+            if (e.Key == Key.Escape)
+                this.Close();
+        }
+
+    }
+}
