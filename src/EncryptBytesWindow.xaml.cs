@@ -60,7 +60,7 @@ namespace EncryptionTool
                 managedFileExt = ManageFileExt();
 
                 FileFullName = MainWindow.fileInfo.FullName;
-                binReader = new BinaryReader(File.Open(FileFullName, FileMode.Open));
+                binReader = new BinaryReader(File.Open(FileFullName, FileMode.Open, FileAccess.Read));
                 nOfTotal = 1;
                 bXorValue = Byte.Parse(xorValue.Text);
                 fileSize = limit = (Int64)MainWindow.fileInfo.Length;
@@ -74,7 +74,7 @@ namespace EncryptionTool
                 managedFileExt = ManageFileExt();
 
                 FileFullName = MainWindow.fileInfo.FullName;
-                binReader = new BinaryReader(File.Open(FileFullName, FileMode.Open));
+                binReader = new BinaryReader(File.Open(FileFullName, FileMode.Open, FileAccess.Read));
                 Increments = Int32.Parse(tbIncrements.Text);
                 nOfTotal = 1;
                 bXorValue = Byte.Parse(xorValue.Text);

@@ -35,21 +35,18 @@ namespace EncryptionTool
             string str2 = this.passWordBox.Text;
             string passWordBoxTxt = this.passWordBox.Text;
             string selectedItem = (string)this.hashAlgorithmDBox.Text;
-            // int.Parse runs outside the try, so non-numeric iterations or key size text throws
-            // here instead of showing the message box.
-            int num = int.Parse(this.iterations.Text);
             string text2 = this.initVectorBox.Text;
-            int num2 = int.Parse(this.keySizeDBox.Text);
             try
             {
+                int num = int.Parse(this.iterations.Text);
+                int num2 = int.Parse(this.keySizeDBox.Text);
                 this.textBox1.Text = MainWindow.Encrypt(str1, str2, passWordBoxTxt, selectedItem, num, text2, num2);
+                this.wasEncDec = true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Error: " + ex);
             }
-            // This is set even when Encrypt threw, so closing still offers to save.
-            this.wasEncDec = true;
         }
 
         private void decryptBtn_Click(object sender, RoutedEventArgs e) // These two codes are deliberatly set separately. Cause if you take MainWindow.Encrypt to a method it will inconvenience you while trying to show error message.
@@ -58,23 +55,21 @@ namespace EncryptionTool
             string str2 = this.passWordBox.Text;
             string passWordBoxTxt = this.passWordBox.Text;
             string selectedItem = (string)this.hashAlgorithmDBox.Text;
-            int num = int.Parse(this.iterations.Text);
             string text2 = this.initVectorBox.Text;
-            int num2 = int.Parse(this.keySizeDBox.Text);
 
             try
             {
+                int num = int.Parse(this.iterations.Text);
+                int num2 = int.Parse(this.keySizeDBox.Text);
                 this.textBox1.Text = MainWindow.Decrypt(str1, str2, passWordBoxTxt, selectedItem, num, text2, num2);
+                this.wasEncDec = true;
             }
             catch (Exception)
             {
                 MessageBox.Show("Error!\n\tSince you don't know what you are doing\n\tI'm gonna delete your entry!");
-                // The cleared text is what gets saved if the user accepts the save dialog on
-                // close.
                 this.textBox1.Text = "";
 
             }
-            this.wasEncDec = true;
         }
 
         private void closeBtn_Click(object sender, RoutedEventArgs e)
@@ -98,8 +93,9 @@ namespace EncryptionTool
                 // lb.SelectedIndex is read again here, so the list selection must still point at
                 // the file that was loaded.
                 FileAttributes att = File.GetAttributes(MainWindow.filesInfo[MainWindow.lb.SelectedIndex].FullName);
+                bool wasReadOnly = (att & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
 
-                if ((att & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                if (wasReadOnly)
                 {
                     att &= ~FileAttributes.ReadOnly;
                     File.SetAttributes(MainWindow.filesInfo[MainWindow.lb.SelectedIndex].FullName, att);
@@ -126,9 +122,7 @@ namespace EncryptionTool
                     g.Content = g.Content + " Saved!";
                 }
 
-                // att had ReadOnly cleared above, so this always runs and leaves the source file
-                // read-only afterwards, whether or not it was before.
-                if ((att & FileAttributes.ReadOnly) != FileAttributes.ReadOnly)
+                if (wasReadOnly)
                 {
                     File.SetAttributes(MainWindow.filesInfo[MainWindow.lb.SelectedIndex].FullName, File.GetAttributes(MainWindow.filesInfo[MainWindow.lb.SelectedIndex].FullName) | FileAttributes.ReadOnly);
                 }
