@@ -60,13 +60,13 @@ namespace EncryptionTool
                 managedFileExt = ManageFileExt();
 
                 FileFullName = MainWindow.fileInfo.FullName;
-                binReader = new BinaryReader(File.Open(FileFullName, FileMode.Open, FileAccess.Read));
                 nOfTotal = 1;
                 bXorValue = Byte.Parse(xorValue.Text);
                 fileSize = limit = (Int64)MainWindow.fileInfo.Length;
                 bufferSize = (Int32)(Math.Ceiling((double)(fileSize / 1000f * Int16.Parse(tb_bufferSize.Text))));
                 buffer = new byte[bufferSize];
                 Increments = (int)(Math.Ceiling((double)(bufferSize / 1000f * Int16.Parse(tb_incStep.Text)))); 
+                binReader = new BinaryReader(File.Open(FileFullName, FileMode.Open, FileAccess.Read));
                 percentage = 0;
             }
             else
@@ -74,12 +74,12 @@ namespace EncryptionTool
                 managedFileExt = ManageFileExt();
 
                 FileFullName = MainWindow.fileInfo.FullName;
-                binReader = new BinaryReader(File.Open(FileFullName, FileMode.Open, FileAccess.Read));
                 Increments = Int32.Parse(tbIncrements.Text);
                 nOfTotal = 1;
                 bXorValue = Byte.Parse(xorValue.Text);
                 bufferSize = Int32.Parse(tbB.Text) + Int32.Parse(tbK.Text) * 1024 + Int32.Parse(tbM.Text) * 1024 * 1024 + Int32.Parse(tbG.Text) * 1024 * 1024 * 1024;
                 buffer = new byte[bufferSize];
+                binReader = new BinaryReader(File.Open(FileFullName, FileMode.Open, FileAccess.Read));
                 fileSize = limit = (Int64)MainWindow.fileInfo.Length;
                 percentage = 0;
             }
@@ -107,6 +107,7 @@ namespace EncryptionTool
             catch (Exception g)
             {
                 MessageBox.Show("Exception caught: \n" + g);
+                e.Cancel = true;
             }
 
             buffer = null;
@@ -122,12 +123,23 @@ namespace EncryptionTool
         }
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            PrepareToClose();
+            if (e.Cancelled)
+                this.binReader.Close();
+            else
+                PrepareToClose();
         }
 
         private void btnEncDec_Click(object sender, RoutedEventArgs e)
         {
-            InitializeWorkerVars(checkBox_EasyMode.IsChecked == true);
+            try
+            {
+                InitializeWorkerVars(checkBox_EasyMode.IsChecked == true);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error: " + ex);
+                return;
+            }
             FileAttributes attributes;
             try
             {
