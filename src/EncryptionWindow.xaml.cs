@@ -31,16 +31,16 @@ namespace EncryptionTool
 
         private void encryptBtn_Click(object sender, RoutedEventArgs e) // These two codes are deliberatly set separately. Cause if you take MainWindow.Encrypt to a method it will inconvenience you while trying to show error message.
         {
-            string str1 = this.textBox1.Text;
-            string str2 = this.passWordBox.Text;
-            string passWordBoxTxt = this.passWordBox.Text;
-            string selectedItem = (string)this.hashAlgorithmDBox.Text;
-            string text2 = this.initVectorBox.Text;
+            string plainText = this.textBox1.Text;
+            string passPhrase = this.passWordBox.Text;
+            string saltValue = this.passWordBox.Text;
+            string hashAlgorithm = (string)this.hashAlgorithmDBox.Text;
+            string initVector = this.initVectorBox.Text;
             try
             {
-                int num = int.Parse(this.iterations.Text);
-                int num2 = int.Parse(this.keySizeDBox.Text);
-                this.textBox1.Text = MainWindow.Encrypt(str1, str2, passWordBoxTxt, selectedItem, num, text2, num2);
+                int passwordIterations = int.Parse(this.iterations.Text);
+                int keySize = int.Parse(this.keySizeDBox.Text);
+                this.textBox1.Text = MainWindow.Encrypt(plainText, passPhrase, saltValue, hashAlgorithm, passwordIterations, initVector, keySize);
                 this.wasEncDec = true;
             }
             catch (Exception ex)
@@ -51,17 +51,17 @@ namespace EncryptionTool
 
         private void decryptBtn_Click(object sender, RoutedEventArgs e) // These two codes are deliberatly set separately. Cause if you take MainWindow.Encrypt to a method it will inconvenience you while trying to show error message.
         {
-            string str1 = this.textBox1.Text;
-            string str2 = this.passWordBox.Text;
-            string passWordBoxTxt = this.passWordBox.Text;
-            string selectedItem = (string)this.hashAlgorithmDBox.Text;
-            string text2 = this.initVectorBox.Text;
+            string cipherText = this.textBox1.Text;
+            string passPhrase = this.passWordBox.Text;
+            string saltValue = this.passWordBox.Text;
+            string hashAlgorithm = (string)this.hashAlgorithmDBox.Text;
+            string initVector = this.initVectorBox.Text;
 
             try
             {
-                int num = int.Parse(this.iterations.Text);
-                int num2 = int.Parse(this.keySizeDBox.Text);
-                this.textBox1.Text = MainWindow.Decrypt(str1, str2, passWordBoxTxt, selectedItem, num, text2, num2);
+                int passwordIterations = int.Parse(this.iterations.Text);
+                int keySize = int.Parse(this.keySizeDBox.Text);
+                this.textBox1.Text = MainWindow.Decrypt(cipherText, passPhrase, saltValue, hashAlgorithm, passwordIterations, initVector, keySize);
                 this.wasEncDec = true;
             }
             catch (Exception)
@@ -118,8 +118,8 @@ namespace EncryptionTool
                     File.WriteAllText(sfd.FileName, textBox1.Text);
                     // This cast expects the selected item's content to be a StackPanel whose first
                     // child is a Label; any other layout throws.
-                    Label g = (Label)((StackPanel)((ListBoxItem)MainWindow.lb.SelectedItem).Content).Children[0];
-                    g.Content = g.Content + " Saved!";
+                    Label tmpLabel = (Label)((StackPanel)((ListBoxItem)MainWindow.lb.SelectedItem).Content).Children[0];
+                    tmpLabel.Content = tmpLabel.Content + " Saved!";
                 }
 
                 if (wasReadOnly)
