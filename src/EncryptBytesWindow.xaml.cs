@@ -53,9 +53,9 @@ namespace EncryptionTool
             worker.WorkerReportsProgress = true;
         }
 
-        private void InitializeWorkerVars(bool type)
+        private void InitializeWorkerVars(bool easyMode)
         {
-            if (type == true)
+            if (easyMode == true)
             {
                 managedFileExt = ManageFileExt();
 
@@ -104,9 +104,9 @@ namespace EncryptionTool
                 } while (binReader.BaseStream.Position < fileSize);
                 // As long as we do not reach the end of the file keep Reading.
             }
-            catch (Exception g)
+            catch (Exception ex)
             {
-                MessageBox.Show("Exception caught: \n" + g);
+                MessageBox.Show("Exception caught: \n" + ex);
                 e.Cancel = true;
             }
 
@@ -201,19 +201,19 @@ namespace EncryptionTool
             //  XOR with: 255 = Inverted
             //  XOR with: 0 = intact buffer
             limit = (binReader.BaseStream.Position % buffer.Length) == 0 ? (Int64)buffer.Length : (binReader.BaseStream.Position % buffer.Length);
-            bool bFlag = false;
+            bool useSmallBuffer = false;
             if (limit < buffer.Length)
             {
                 smallBuffer = new byte[limit];
                 Array.Copy(buffer, smallBuffer, limit);
-                bFlag = true;
+                useSmallBuffer = true;
                 buffer = null; // Enable the GC to come and clean
                 GC.Collect();
             }
 
             for (Int64 i = 0; i < limit; i += Increments)
             {
-                if (!bFlag)
+                if (!useSmallBuffer)
                 {
                     buffer[i] = (byte)(buffer[i] ^ bXorValue);
                 }
@@ -228,7 +228,7 @@ namespace EncryptionTool
                     worker.ReportProgress(1);
                 }
             }
-            if (bFlag)
+            if (useSmallBuffer)
                 return (byte[])(smallBuffer);
             else
                 return (byte[])(buffer);
@@ -239,17 +239,17 @@ namespace EncryptionTool
         {
             limit = (binReader.BaseStream.Position % buffer.Length) == 0 ? (Int64)buffer.Length : (binReader.BaseStream.Position % buffer.Length);
             byte[] smallBuffer = null;
-            bool bFlag = false;
+            bool useSmallBuffer = false;
             if (limit < buffer.Length)
             {
                 smallBuffer = new byte[limit];
                 Array.Copy(buffer, smallBuffer, limit);
-                bFlag = true;
+                useSmallBuffer = true;
             }
 
             for (int i = 0; i < limit; i += Increments)
             {
-                if (!bFlag)
+                if (!useSmallBuffer)
                 {
                     buffer[i] = (byte)(buffer[i] ^ Byte.Parse(this.xorValue.Text));
                 }
@@ -258,7 +258,7 @@ namespace EncryptionTool
                     smallBuffer[i] = (byte)(smallBuffer[i] ^ Byte.Parse(this.xorValue.Text));
                 }
             }
-            if (bFlag)
+            if (useSmallBuffer)
                 return (byte[])(smallBuffer);
             else
                 return (byte[])(buffer);
