@@ -44,7 +44,7 @@ namespace EncryptionTool
             tbMFileSize.Text = ((MainWindow.fileInfo.Length / (1024 * 1024)) % 1024).ToString();
             tbGFileSize.Text = ((MainWindow.fileInfo.Length / (1024 * 1024 * 1024)) % 1024).ToString();
 
-            this.tb_fileName.Text = MainWindow.fileInfo.Name.ToString();
+            this.tb_fileName.Text = MainWindow.fileInfo.Name;
 
             worker.DoWork += new DoWorkEventHandler(worker_doWork);
             worker.ProgressChanged += new ProgressChangedEventHandler(worker_progressChanged);
@@ -160,7 +160,7 @@ namespace EncryptionTool
         {
             FileAttributes attributes;
 
-            if ((bool)(this.checkBox_DeleteFileAfterwards.IsChecked == true))
+            if (this.checkBox_DeleteFileAfterwards.IsChecked == true)
             {
 
                 attributes = File.GetAttributes(MainWindow.fileInfo.FullName);
@@ -229,9 +229,9 @@ namespace EncryptionTool
                 }
             }
             if (useSmallBuffer)
-                return (byte[])(smallBuffer);
+                return smallBuffer;
             else
-                return (byte[])(buffer);
+                return buffer;
         }
 
         /* This is the simple Encryption method */
@@ -259,9 +259,9 @@ namespace EncryptionTool
                 }
             }
             if (useSmallBuffer)
-                return (byte[])(smallBuffer);
+                return smallBuffer;
             else
-                return (byte[])(buffer);
+                return buffer;
         }
 
         private string ManageFileExt()
@@ -299,12 +299,12 @@ namespace EncryptionTool
         {
             if (this.toggleFileName == true)
             {
-                this.tb_fileName.Text = MainWindow.fileInfo.FullName.ToString();
+                this.tb_fileName.Text = MainWindow.fileInfo.FullName;
                 this.toggleFileName = false;
             }
             else
             {
-                this.tb_fileName.Text = MainWindow.fileInfo.Name.ToString();
+                this.tb_fileName.Text = MainWindow.fileInfo.Name;
                 this.toggleFileName = true;
             }
         }

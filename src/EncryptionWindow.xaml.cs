@@ -34,7 +34,7 @@ namespace EncryptionTool
             string plainText = this.textBox1.Text;
             string passPhrase = this.passWordBox.Text;
             string saltValue = this.passWordBox.Text;
-            string hashAlgorithm = (string)this.hashAlgorithmDBox.Text;
+            string hashAlgorithm = this.hashAlgorithmDBox.Text;
             string initVector = this.initVectorBox.Text;
             try
             {
@@ -54,7 +54,7 @@ namespace EncryptionTool
             string cipherText = this.textBox1.Text;
             string passPhrase = this.passWordBox.Text;
             string saltValue = this.passWordBox.Text;
-            string hashAlgorithm = (string)this.hashAlgorithmDBox.Text;
+            string hashAlgorithm = this.hashAlgorithmDBox.Text;
             string initVector = this.initVectorBox.Text;
 
             try
@@ -105,7 +105,7 @@ namespace EncryptionTool
 
                 SaveFileDialog sfd = new SaveFileDialog();
 
-                sfd.FileName = MainWindow.filesInfo[MainWindow.lb.SelectedIndex].Name.ToString();
+                sfd.FileName = MainWindow.filesInfo[MainWindow.lb.SelectedIndex].Name;
                 sfd.DefaultExt = ".txt";
                 sfd.Filter = "Text Documents|*.txt|All Files|*.*";
 
